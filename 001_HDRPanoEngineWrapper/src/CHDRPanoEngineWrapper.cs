@@ -1,0 +1,91 @@
+using System.Runtime.CompilerServices;
+
+namespace HDRPanoEngineWrapper
+{
+    /// <summary>
+    /// Thin pass-through to one native engine instance; tracker and stitcher state live in that
+    /// instance, so all calls share it.
+    /// </summary>
+    public class CHDRPanoEngineWrapper
+    {
+        HDRPanoEngine.CHDRPanoEngine engine;
+
+        public CHDRPanoEngineWrapper()
+        {
+            engine = new HDRPanoEngine.CHDRPanoEngine();
+        }
+
+        public void AddImageToStitcher(byte[] jpegData, int distanceX, int distanceY)
+        {
+            engine.AddImageToStitcher(jpegData, distanceX, distanceY);
+            return;
+        }
+
+        public bool CaptureTracker()
+        {
+            return engine.CaptureTracker();
+        }
+
+        public byte[] GetPreviewImage()
+        {
+            return engine.GetPreviewImage();
+        }
+
+        public byte[] GetStitchedImage()
+        {
+            return engine.GetStitchedImage();
+        }
+
+        public int GetStitcherProgress(out bool previewAvailable)
+        {
+            // Passing false queries progress without cancelling the running stitch.
+            return engine.GetStitcherProgress(false, out previewAvailable);
+        }
+
+        public void CancelStitching()
+        {
+            bool b;
+            // The discarded out value is required by the call signature; passing true is what
+            // distinguishes cancel from a plain progress query.
+            engine.GetStitcherProgress(true, out b);
+        }
+
+        public void InitStitcher(int captureWidth, int captureHeight, int focalLength, int direction)
+        {
+            engine.InitStitcher(captureWidth, captureHeight, focalLength, direction);
+        }
+
+        public void InitTracker(int viewfinderWidth, int viewfinderHeight)
+        {
+            engine.InitTracker(viewfinderWidth, viewfinderHeight);
+        }
+
+        /// <summary>
+        /// Stub: every input is ignored, both result sizes are set to 0 and the return is always 0.
+        /// </summary>
+        public int RunHDR(byte[] imageDataNormal, byte[] imageDataUnder, byte[] imageDataOver, int inWidth, int inHeight,
+            out int resultWidth, out int resultHeight)
+        {
+            resultWidth = 0;
+            resultHeight = 0;
+            return 0;
+        }
+
+        public int RunStitcher()
+        {
+            return engine.RunStitcher();
+        }
+
+        public bool RunTracker(byte[] imageData, out int distanceX, out int distanceY)
+        {
+            return engine.RunTracker(imageData, out distanceX, out distanceY);
+        }
+
+        public bool FlushZMediaLIb()
+        {
+            // A new flusher is created per call and is independent of the engine instance.
+            HDRPanoEngine.ZMediaLibFlusher flusher = new HDRPanoEngine.ZMediaLibFlusher();
+            return flusher.FlushMediaLib();
+        }
+    }
+}
