@@ -91,7 +91,7 @@ namespace Nokia.CameraLensBase
         /// <param name="filename">Name of the file to save</param>
         public static void SaveImageToMediaLibrary(string filename)
         {
-            var mediaLibrary = new MediaLibrary();
+            var mediaLibrary = new Microsoft.Xna.Framework.Media.MediaLibrary();
             mediaLibrary.SavePictureToCameraRoll(filename, IsoStorage.GetImageFromIsolatedStorage(filename));
         }
 
@@ -103,7 +103,7 @@ namespace Nokia.CameraLensBase
         /// <param name="imageBuffer">The byte buffer for the image</param>
         public static void SaveImageToMediaLibrary(string filename, byte[] imageBuffer)
         {
-            var mediaLibrary = new MediaLibrary();
+            var mediaLibrary = new Microsoft.Xna.Framework.Media.MediaLibrary();
             mediaLibrary.SavePictureToCameraRoll(filename, imageBuffer);
         }
 

@@ -1,10 +1,7 @@
 using System;
 using System.Threading.Tasks;
-using Nokia.CameraLensBase.Extensions;
 using Windows.Phone.Media.Capture;
 using Windows.Foundation;
-using Windows.System.Threading;
-using Windows.Graphics.Imaging;
 using Windows.Storage.Streams;
 using Windows.Storage;
 

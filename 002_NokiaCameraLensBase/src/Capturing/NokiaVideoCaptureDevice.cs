@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Windows.Phone.Media.Capture;
-using Windows.Phone.Media.Devices;
 using System.Threading.Tasks;
 using Windows.Foundation;
 

@@ -8,7 +8,7 @@ using Windows.Storage;
 using Windows.Storage.Streams;
 using Windows.Storage.Search;
 using Windows.Foundation;
-using Nokia.CameraLensBase.Exceptions;
+using Nokia.CameraLensBase.MultiJpeg;
 using Nokia.CameraLensBase.Settings;
 
 namespace Nokia.CameraLensBase.MediaLibrary

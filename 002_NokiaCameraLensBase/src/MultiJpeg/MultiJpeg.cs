@@ -15,7 +15,7 @@ namespace Nokia.CameraLensBase.MultiJpeg
         /// <summary>
         /// The numeric values are explicit, so changing them changes any stored value.
         /// </summary>
-        New = 0,
+        Save = 0,
         Open = 1,
     }
 }

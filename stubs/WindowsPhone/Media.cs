@@ -1,0 +1,128 @@
+// Stand-in for the Windows Phone 8 platform: Silverlight brushes, transforms, bitmaps and the
+// render loop's event. Plain: nothing is drawn.
+using System;
+using System.IO;
+
+namespace System.Windows.Media
+{
+    public enum Stretch
+    {
+        None = 0,
+        Fill = 1,
+        Uniform = 2,
+        UniformToFill = 3,
+    }
+
+    public struct Color
+    {
+        public byte A { get; set; }
+
+        public byte R { get; set; }
+
+        public byte G { get; set; }
+
+        public byte B { get; set; }
+    }
+
+    public class Brush : DependencyObject
+    {
+    }
+
+    public class SolidColorBrush : Brush
+    {
+        public Color Color { get; set; }
+    }
+
+    public class ImageBrush : Brush
+    {
+        public ImageSource ImageSource { get; set; }
+    }
+
+    public class VideoBrush : Brush
+    {
+        /// <summary>
+        /// The capture device shown, set by SetSource.
+        /// </summary>
+        public object Source { get; internal set; }
+    }
+
+    public class ImageSource : DependencyObject
+    {
+    }
+
+    public class Transform : DependencyObject
+    {
+    }
+
+    public class TranslateTransform : Transform
+    {
+        public double X { get; set; }
+
+        public double Y { get; set; }
+    }
+
+    public class ScaleTransform : Transform
+    {
+        public ScaleTransform()
+        {
+            ScaleX = 1.0;
+            ScaleY = 1.0;
+        }
+
+        public double ScaleX { get; set; }
+
+        public double ScaleY { get; set; }
+    }
+
+    public static class CompositionTarget
+    {
+        public static event EventHandler Rendering;
+    }
+}
+
+namespace System.Windows.Media.Imaging
+{
+    public class BitmapSource : ImageSource
+    {
+        public int PixelWidth { get; protected set; }
+
+        public int PixelHeight { get; protected set; }
+
+        public virtual void SetSource(Stream streamSource)
+        {
+            throw new NotImplementedException();
+        }
+    }
+
+    public class BitmapImage : BitmapSource
+    {
+    }
+
+    public class WriteableBitmap : BitmapSource
+    {
+        public WriteableBitmap(int pixelWidth, int pixelHeight)
+        {
+            PixelWidth = pixelWidth;
+            PixelHeight = pixelHeight;
+            Pixels = new int[pixelWidth * pixelHeight];
+        }
+
+        public int[] Pixels { get; private set; }
+    }
+
+    /// <summary>
+    /// The phone's JPEG helpers for bitmaps.
+    /// </summary>
+    public static class Extensions
+    {
+        public static void LoadJpeg(this WriteableBitmap bitmap, Stream source)
+        {
+            throw new NotImplementedException();
+        }
+
+        public static void SaveJpeg(this WriteableBitmap bitmap, Stream targetStream, int targetWidth, int targetHeight, int orientation, int quality)
+        {
+            throw new NotImplementedException();
+        }
+    }
+}
