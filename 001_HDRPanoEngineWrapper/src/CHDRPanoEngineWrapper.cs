@@ -61,14 +61,15 @@ namespace HDRPanoEngineWrapper
         }
 
         /// <summary>
-        /// Stub: every input is ignored, both result sizes are set to 0 and the return is always 0.
+        /// Merges the three exposures in the engine. The merged data is written into imageDataNormal in
+        /// place (the only way out for it); the result size comes back in resultWidth/resultHeight and
+        /// the return is the engine's, 0 on success.
         /// </summary>
         public int RunHDR(byte[] imageDataNormal, byte[] imageDataUnder, byte[] imageDataOver, int inWidth, int inHeight,
             out int resultWidth, out int resultHeight)
         {
-            resultWidth = 0;
-            resultHeight = 0;
-            return 0;
+            return engine.RunHDR(imageDataNormal, imageDataUnder, imageDataOver, inWidth, inHeight,
+                out resultWidth, out resultHeight);
         }
 
         public int RunStitcher()
