@@ -1,28 +1,102 @@
+using System;
 using System.IO;
+using System.IO.IsolatedStorage;
+using System.Threading.Tasks;
 using Nokia.CameraLensBase.MultiJpeg;
 using Xunit;
 
 namespace CameraLens.Tests
 {
+    [Collection("Storage")]
     public class MultiImageTests
     {
+        static readonly byte[][] Images = { new byte[] { 1, 2, 3, 4, 5 }, new byte[] { 6, 7, 8 } };
+        static readonly byte[][] Thumbs = { new byte[] { 9, 10 }, new byte[] { 11, 12, 13, 14 } };
+
+        /// <summary>
+        /// Writes the two images with their thumbnails to a new isolated-storage file.
+        /// </summary>
+        static string SavedFile()
+        {
+            string name = "multi-" + Guid.NewGuid() + ".mpo";
+            var writer = MultiImage.Load(name, MultiImageMode.Save);
+            writer.Add(Images[0], Thumbs[0]);
+            writer.Add(Images[1], Thumbs[1]);
+            writer.Flush();
+            return name;
+        }
+
         [Fact]
         public void SavedContainerOpensWithEachImageAndThumbnail()
         {
-            byte[][] images = { new byte[] { 1, 2, 3, 4, 5 }, new byte[] { 6, 7, 8 } };
-            byte[][] thumbs = { new byte[] { 9, 10 }, new byte[] { 11, 12, 13, 14 } };
             var stream = new MemoryStream();
             var writer = MultiImage.Load(stream, MultiImageMode.Save);
-            writer.Add(images[0], thumbs[0]);
-            writer.Add(images[1], thumbs[1]);
+            writer.Add(Images[0], Thumbs[0]);
+            writer.Add(Images[1], Thumbs[1]);
             writer.Flush();
 
             var reader = MultiImage.Load(new MemoryStream(stream.ToArray()), MultiImageMode.Open);
 
             Assert.Equal(2, reader.Count());
-            Assert.Equal(images[0], reader.ExtractImageByIndex(0));
-            Assert.Equal(images[1], reader.ExtractImageByIndex(1));
-            Assert.Equal(thumbs, reader.ExtractThumbnails());
+            Assert.Equal(Images[0], reader.ExtractImageByIndex(0));
+            Assert.Equal(Images[1], reader.ExtractImageByIndex(1));
+            Assert.Equal(Thumbs, reader.ExtractThumbnails());
+        }
+
+        [Fact]
+        public void ContainerFileInStorageOpensWithEachImageAndThumbnail()
+        {
+            var reader = MultiImage.Load(SavedFile(), MultiImageMode.Open);
+
+            Assert.Equal(2, reader.Count());
+            Assert.Equal(Images[1], reader.ExtractImageByIndex(1));
+            Assert.Equal(Thumbs, reader.ExtractThumbnails());
+        }
+
+        [Fact]
+        public async Task ImageFetchedBringsTheImageAndItsIndex()
+        {
+            var reader = MultiImage.Load(SavedFile(), MultiImageMode.Open);
+            var fetched = new TaskCompletionSource<MultiImageEventArgs>();
+            reader.ImageFetched += (sender, e) => fetched.TrySetResult((MultiImageEventArgs)e);
+
+            Assert.True(reader.ExtractImageByIndexAsync(1));
+
+            MultiImageEventArgs args = await fetched.Task.WaitAsync(TimeSpan.FromSeconds(5));
+            Assert.Equal(Images[1], args.ImageBuffer);
+            Assert.Equal(1, args.Index);
+        }
+
+        [Fact]
+        public void IndexOutsideTheContainerOrSavingOverDataIsRefused()
+        {
+            var reader = MultiImage.Load(SavedFile(), MultiImageMode.Open);
+
+            Assert.Null(reader.ExtractImageByIndex(2));
+            Assert.Null(reader.ExtractImageByIndex(-1));
+            Assert.False(reader.ExtractImageByIndexAsync(2));
+            Assert.Null(MultiImage.Load(new MemoryStream(Images[0]), MultiImageMode.Save));
+        }
+
+        /// <summary>
+        /// The file ends with the table (cover length, count, two image and two thumbnail
+        /// lengths), the table offset and the marker; fromEnd picks the 8 bytes overwritten.
+        /// </summary>
+        [Theory]
+        [InlineData(8, 0L)]
+        [InlineData(16, 1000L)]
+        [InlineData(48, 1000L)]
+        public void DamagedTrailerOrTableDoesNotOpen(int fromEnd, long value)
+        {
+            string name = SavedFile();
+            using (var store = IsolatedStorageFile.GetUserStoreForApplication())
+            using (var stream = store.OpenFile(name, FileMode.Open, FileAccess.ReadWrite))
+            {
+                stream.Seek(-fromEnd, SeekOrigin.End);
+                stream.Write(BitConverter.GetBytes(value), 0, sizeof(long));
+            }
+
+            Assert.Null(MultiImage.Load(name, MultiImageMode.Open));
         }
     }
 }
