@@ -223,7 +223,7 @@ namespace Nokia.CameraLensBase
 
             // A region is applied only when both coordinates were given and the code runs on a
             // real device. Otherwise the camera keeps its current focus region.
-            if (roiLeft != -1 && roiTop != -1 && Microsoft.Devices.Environment.DeviceType != DeviceType.Device)
+            if (roiLeft != -1 && roiTop != -1 && Microsoft.Devices.Environment.DeviceType == DeviceType.Device)
             {
                 PhotoCam.FocusRegion = new Windows.Foundation.Rect(roiLeft, roiTop, FOCUS_ROI_SIZE, FOCUS_ROI_SIZE);
             }
