@@ -108,12 +108,23 @@ namespace Nokia.CameraLensBase
         }
 
 
+        /// <summary>
+        /// Save an image associated with the filename to saved pictures.
+        /// </summary>
+        /// <param name="filename">Name of the file to save</param>
+        /// <param name="imageBuffer">The byte buffer for the image</param>
         public static void SaveImageToSavedPictures(string filename, byte[] imageBuffer)
         {
+            new Microsoft.Xna.Framework.Media.MediaLibrary().SavePicture(filename, imageBuffer);
         }
 
+        /// <summary>
+        /// Save an image associated with the filename to saved pictures. The image is read from isolated storage.
+        /// </summary>
+        /// <param name="filename">Name of the file to save</param>
         public static void SaveImageToSavedPictures(string filename)
         {
+            SaveImageToSavedPictures(filename, IsoStorage.GetImageFromIsolatedStorage(filename));
         }
 
         /// <summary>

@@ -1,5 +1,13 @@
-// Stand-in for the Windows Phone 8 platform: the application settings store.
+// Stand-in for the Windows Phone 8 platform: the application settings store. Save() writes the
+// settings with their types into one file of the real isolated storage; the first access in a new
+// process loads them again.
+using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Text.Json;
+
+[assembly: InternalsVisibleTo("Tests")]
 
 namespace System.IO.IsolatedStorage
 {
@@ -8,8 +16,9 @@ namespace System.IO.IsolatedStorage
     /// </summary>
     public sealed class IsolatedStorageSettings
     {
+        private const string FileName = "__ApplicationSettings";
         private static IsolatedStorageSettings applicationSettings;
-        private readonly Dictionary<string, object> values = new Dictionary<string, object>();
+        private readonly ConcurrentDictionary<string, object> values = new ConcurrentDictionary<string, object>();
 
         private IsolatedStorageSettings()
         {
@@ -21,7 +30,7 @@ namespace System.IO.IsolatedStorage
             {
                 if (applicationSettings == null)
                 {
-                    applicationSettings = new IsolatedStorageSettings();
+                    applicationSettings = Load();
                 }
                 return applicationSettings;
             }
@@ -40,7 +49,10 @@ namespace System.IO.IsolatedStorage
 
         public void Add(string key, object value)
         {
-            values.Add(key, value);
+            if (!values.TryAdd(key, value))
+            {
+                throw new ArgumentException("Key exists: " + key);
+            }
         }
 
         public bool TryGetValue<T>(string key, out T value)
@@ -55,8 +67,49 @@ namespace System.IO.IsolatedStorage
             return false;
         }
 
+        /// <summary>
+        /// Each value is stored as its type's assembly-qualified name and its JSON.
+        /// </summary>
         public void Save()
         {
+            var saved = values.Where(p => p.Value != null).ToDictionary(p => p.Key,
+                p => new[] { p.Value.GetType().AssemblyQualifiedName, JsonSerializer.Serialize(p.Value, p.Value.GetType()) });
+            lock (values)
+            {
+                using (var store = IsolatedStorageFile.GetUserStoreForApplication())
+                using (var stream = store.CreateFile(FileName))
+                {
+                    JsonSerializer.Serialize(stream, saved);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Forgets the loaded settings, so the next access loads the saved file as a new process
+        /// would.
+        /// </summary>
+        internal static void Unload()
+        {
+            applicationSettings = null;
+        }
+
+        private static IsolatedStorageSettings Load()
+        {
+            var settings = new IsolatedStorageSettings();
+            using (var store = IsolatedStorageFile.GetUserStoreForApplication())
+            {
+                if (store.FileExists(FileName))
+                {
+                    using (var stream = store.OpenFile(FileName, FileMode.Open, FileAccess.Read))
+                    {
+                        foreach (var p in JsonSerializer.Deserialize<Dictionary<string, string[]>>(stream))
+                        {
+                            settings.values[p.Key] = JsonSerializer.Deserialize(p.Value[1], Type.GetType(p.Value[0]));
+                        }
+                    }
+                }
+            }
+            return settings;
         }
     }
 }

@@ -2,6 +2,7 @@
 // known folders are real folders under the root that the environment variable CAMERALENS_STORAGE
 // names (by default a folder under the temp folder).
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -143,6 +144,7 @@ namespace Windows.Storage
                 }
             }
             File.Create(path).Dispose();
+            StorageFile.Stamp(path);
             return new StorageFile(path);
         }
 
@@ -188,6 +190,8 @@ namespace Windows.Storage
 
     public class StorageFile
     {
+        private static readonly ConcurrentDictionary<string, DateTimeOffset> created = new ConcurrentDictionary<string, DateTimeOffset>();
+
         public StorageFile(string path)
         {
             Path = path;
@@ -200,9 +204,22 @@ namespace Windows.Storage
             get { return System.IO.Path.GetFileName(Path); }
         }
 
+        /// <summary>
+        /// The file system's creation time ticks too coarsely to order files made one after the
+        /// other, so files made in this process keep the precise time they were made.
+        /// </summary>
         public DateTimeOffset DateCreated
         {
-            get { return new DateTimeOffset(File.GetCreationTime(Path)); }
+            get
+            {
+                DateTimeOffset time;
+                return created.TryGetValue(Path, out time) ? time : new DateTimeOffset(File.GetCreationTime(Path));
+            }
+        }
+
+        internal static void Stamp(string path)
+        {
+            created[path] = DateTimeOffset.Now;
         }
 
         public async Task DeleteAsync(StorageDeleteOption option)

@@ -47,7 +47,9 @@ namespace Microsoft.Xna.Framework.Media
 
         private static void Save(Windows.Storage.StorageFolder folder, string name, byte[] source)
         {
-            File.WriteAllBytes(Path.Combine(folder.Path, Path.GetFileName(name)), source);
+            string path = Path.Combine(folder.Path, Path.GetFileName(name));
+            File.WriteAllBytes(path, source);
+            Windows.Storage.StorageFile.Stamp(path);
         }
     }
 }
