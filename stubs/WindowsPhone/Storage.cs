@@ -72,11 +72,6 @@ namespace Windows.Storage
 
         public string Path { get; private set; }
 
-        public string Name
-        {
-            get { return System.IO.Path.GetFileName(Path); }
-        }
-
         internal static StorageFolder Known(string name)
         {
             var folder = new StorageFolder(System.IO.Path.Combine(KnownFolders.Root, name));
