@@ -1,7 +1,10 @@
 // Stand-in for the Windows Phone 8 platform: Silverlight storyboards and animations. Plain: no
-// timing engine runs.
+// timing engine runs; Begin puts each animation's end value on its target at once.
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Text.RegularExpressions;
 
 namespace System.Windows.Media.Animation
 {
@@ -17,6 +20,13 @@ namespace System.Windows.Media.Animation
         public bool HasCount { get; set; }
 
         public double Count { get; set; }
+
+        internal bool IsForever { get; private set; }
+
+        public static RepeatBehavior Forever
+        {
+            get { return new RepeatBehavior { IsForever = true }; }
+        }
     }
 
     public struct KeyTime
@@ -26,6 +36,10 @@ namespace System.Windows.Media.Animation
 
     public class Timeline : DependencyObject
     {
+        internal string TargetName;
+
+        internal string TargetProperty;
+
         public Duration Duration { get; set; }
 
         public TimeSpan? BeginTime { get; set; }
@@ -35,6 +49,22 @@ namespace System.Windows.Media.Animation
         public RepeatBehavior RepeatBehavior { get; set; }
 
         public event EventHandler Completed;
+
+        /// <summary>
+        /// The value the animation leaves on its target, or null when it ends on the base value.
+        /// </summary>
+        internal virtual double? EndValue
+        {
+            get { return null; }
+        }
+
+        internal void OnCompleted()
+        {
+            if (Completed != null)
+            {
+                Completed(this, EventArgs.Empty);
+            }
+        }
     }
 
     public class DoubleAnimation : Timeline
@@ -42,6 +72,11 @@ namespace System.Windows.Media.Animation
         public double? From { get; set; }
 
         public double? To { get; set; }
+
+        internal override double? EndValue
+        {
+            get { return To; }
+        }
     }
 
     public class EasingDoubleKeyFrame : DependencyObject
@@ -59,10 +94,17 @@ namespace System.Windows.Media.Animation
         }
 
         public List<EasingDoubleKeyFrame> KeyFrames { get; private set; }
+
+        internal override double? EndValue
+        {
+            get { return KeyFrames.Count > 0 ? KeyFrames[KeyFrames.Count - 1].Value : (double?)null; }
+        }
     }
 
     public class Storyboard : Timeline
     {
+        private ClockState state = ClockState.Stopped;
+
         public Storyboard()
         {
             Children = new List<Timeline>();
@@ -70,14 +112,48 @@ namespace System.Windows.Media.Animation
 
         public List<Timeline> Children { get; private set; }
 
+        public static void SetTargetName(Timeline element, string name)
+        {
+            element.TargetName = name;
+        }
+
+        /// <summary>
+        /// A property name ("Opacity") or a path ("(UIElement.RenderTransform).(TranslateTransform.Y)").
+        /// </summary>
+        public static void SetTargetProperty(Timeline element, string path)
+        {
+            element.TargetProperty = path;
+        }
+
+        /// <summary>
+        /// Sets each animation's end value on its target, found by name in the scope the storyboard
+        /// was loaded in, then completes; repeating forever it stays active and never completes.
+        /// </summary>
         public void Begin()
         {
+            state = ClockState.Active;
+            foreach (Timeline child in Children)
+            {
+                if (child.EndValue.HasValue)
+                {
+                    SetOnTarget(child, child.EndValue.Value);
+                }
+            }
+            if (!RepeatBehavior.IsForever)
+            {
+                state = ClockState.Filling;
+                OnCompleted();
+            }
         }
 
         public void Stop()
         {
+            state = ClockState.Stopped;
         }
 
+        /// <summary>
+        /// Nothing runs between Begin and the end here, so there is nothing to pause or resume.
+        /// </summary>
         public void Pause()
         {
         }
@@ -88,7 +164,29 @@ namespace System.Windows.Media.Animation
 
         public ClockState GetCurrentState()
         {
-            return ClockState.Stopped;
+            return state;
+        }
+
+        private void SetOnTarget(Timeline child, double value)
+        {
+            object target = null;
+            if (NameScope == null || child.TargetName == null || !NameScope.TryGetValue(child.TargetName, out target))
+            {
+                throw new InvalidOperationException("Cannot resolve TargetName " + child.TargetName);
+            }
+            string[] path = Regex.Matches(child.TargetProperty, @"\([^)]*\)|[^.()]+").Select(m => m.Value.Trim('(', ')')).ToArray();
+            for (int i = 0; i < path.Length; i++)
+            {
+                PropertyInfo property = XamlLoader.Property(target.GetType(), path[i].Substring(path[i].LastIndexOf('.') + 1));
+                if (i < path.Length - 1)
+                {
+                    target = property.GetValue(target);
+                }
+                else
+                {
+                    property.SetValue(target, Convert.ChangeType(value, property.PropertyType));
+                }
+            }
         }
     }
 }

@@ -92,9 +92,30 @@ namespace System.Windows.Controls
 
     public class ListBox : Control
     {
+        private object selectedItem;
+
         public IEnumerable ItemsSource { get; set; }
 
-        public object SelectedItem { get; set; }
+        /// <summary>
+        /// Setting another item, as a pick on the screen does, raises SelectionChanged.
+        /// </summary>
+        public object SelectedItem
+        {
+            get { return selectedItem; }
+            set
+            {
+                object oldItem = selectedItem;
+                if (Equals(oldItem, value))
+                {
+                    return;
+                }
+                selectedItem = value;
+                if (SelectionChanged != null)
+                {
+                    SelectionChanged(this, new SelectionChangedEventArgs(oldItem == null ? new object[0] : new[] { oldItem }, value == null ? new object[0] : new[] { value }));
+                }
+            }
+        }
 
         public event SelectionChangedEventHandler SelectionChanged;
     }
@@ -161,5 +182,17 @@ namespace Microsoft.Phone.Controls
         public ImageSource Image { get; set; }
 
         public event System.Windows.RoutedEventHandler Click;
+
+        /// <summary>
+        /// A tap on the button clicks it.
+        /// </summary>
+        internal override void OnTap(System.Windows.Input.GestureEventArgs e)
+        {
+            base.OnTap(e);
+            if (Click != null)
+            {
+                Click(this, new System.Windows.RoutedEventArgs());
+            }
+        }
     }
 }

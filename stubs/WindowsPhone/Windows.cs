@@ -3,6 +3,7 @@
 // them, with no layout or rendering pass.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Windows.Media;
 using System.Windows.Resources;
 using System.Windows.Threading;
@@ -183,6 +184,11 @@ namespace System.Windows
     {
         private readonly Dictionary<DependencyProperty, object> values = new Dictionary<DependencyProperty, object>();
 
+        /// <summary>
+        /// The x:Name scope of the view this object was loaded in, shared by the whole tree.
+        /// </summary>
+        internal Dictionary<string, object> NameScope;
+
         public Dispatcher Dispatcher
         {
             get { return Dispatcher.Current; }
@@ -229,13 +235,47 @@ namespace System.Windows
 
         public event EventHandler<Input.GestureEventArgs> Tap;
 
+        /// <summary>
+        /// A layout pass. As on the phone, it raises LayoutUpdated on every element listening,
+        /// not only on this one and its children.
+        /// </summary>
         public void UpdateLayout()
         {
+            FrameworkElement.RaiseLayoutUpdated();
+        }
+
+        internal virtual void OnTap(Input.GestureEventArgs e)
+        {
+            if (Tap != null)
+            {
+                Tap(this, e);
+            }
+        }
+
+        /// <summary>
+        /// A one-step drag: started, one delta of the whole translation, completed.
+        /// </summary>
+        internal void OnManipulation(Point translation)
+        {
+            if (ManipulationStarted != null)
+            {
+                ManipulationStarted(this, new Input.ManipulationStartedEventArgs());
+            }
+            if (ManipulationDelta != null)
+            {
+                ManipulationDelta(this, new Input.ManipulationDeltaEventArgs { DeltaManipulation = new Input.ManipulationDelta { Translation = translation } });
+            }
+            if (ManipulationCompleted != null)
+            {
+                ManipulationCompleted(this, new Input.ManipulationCompletedEventArgs());
+            }
         }
     }
 
     public class FrameworkElement : UIElement
     {
+        private static event EventHandler layoutPass;
+
         public FrameworkElement()
         {
             Width = double.NaN;
@@ -277,11 +317,32 @@ namespace System.Windows
 
         public ResourceDictionary Resources { get; private set; }
 
-        public event EventHandler LayoutUpdated;
+        /// <summary>
+        /// As on the phone, a layout pass raises this on every element listening, with a null
+        /// sender.
+        /// </summary>
+        public event EventHandler LayoutUpdated
+        {
+            add { layoutPass += value; }
+            remove { layoutPass -= value; }
+        }
 
+        internal static void RaiseLayoutUpdated()
+        {
+            EventHandler handlers = layoutPass;
+            if (handlers != null)
+            {
+                handlers(null, EventArgs.Empty);
+            }
+        }
+
+        /// <summary>
+        /// Looks the name up in the scope of the view this element was loaded in.
+        /// </summary>
         public object FindName(string name)
         {
-            return null;
+            object found;
+            return NameScope != null && NameScope.TryGetValue(name, out found) ? found : null;
         }
     }
 
@@ -300,7 +361,8 @@ namespace System.Windows
         public Application()
         {
             Host = new SilverlightHost();
-            Resources = new ResourceDictionary();
+            // The theme's resources, which the views reach by {StaticResource}.
+            Resources = new ResourceDictionary { { "PhoneAccentBrush", new SolidColorBrush { Color = new Color { A = 0xFF, R = 0x1B, G = 0xA1, B = 0xE2 } } } };
             current = this;
         }
 
@@ -315,13 +377,22 @@ namespace System.Windows
 
         public ResourceDictionary Resources { get; private set; }
 
+        /// <summary>
+        /// Builds the view named by "/Assembly;component/path.xaml" onto the component.
+        /// </summary>
         public static void LoadComponent(object component, Uri resourceLocator)
         {
+            XamlLoader.Load(component, resourceLocator);
         }
 
+        /// <summary>
+        /// An application content file by its relative path, found under the application's folder;
+        /// null when there is none.
+        /// </summary>
         public static StreamResourceInfo GetResourceStream(Uri uriResource)
         {
-            throw new NotImplementedException();
+            string path = Path.Combine(AppContext.BaseDirectory, uriResource.OriginalString.TrimStart('/'));
+            return File.Exists(path) ? new StreamResourceInfo(File.OpenRead(path), null) : null;
         }
     }
 

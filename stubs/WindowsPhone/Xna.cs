@@ -17,16 +17,33 @@ namespace Microsoft.Xna.Framework
 
 namespace Microsoft.Xna.Framework.Audio
 {
+    /// <summary>
+    /// A sound read from a WAV stream; nothing is played here.
+    /// </summary>
     public class SoundEffect
     {
+        private SoundEffect()
+        {
+        }
+
+        /// <summary>
+        /// Takes a RIFF/WAVE stream and throws for anything else, as XNA does.
+        /// </summary>
         public static SoundEffect FromStream(Stream stream)
         {
-            throw new System.NotImplementedException();
+            var header = new byte[12];
+            int read = stream.ReadAtLeast(header, header.Length, false);
+            string text = System.Text.Encoding.ASCII.GetString(header, 0, read);
+            if (read < header.Length || !text.StartsWith("RIFF") || !text.EndsWith("WAVE"))
+            {
+                throw new System.ArgumentException("Ensure that the specified stream contains valid PCM wave data.");
+            }
+            return new SoundEffect();
         }
 
         public bool Play()
         {
-            throw new System.NotImplementedException();
+            return true;
         }
     }
 }
