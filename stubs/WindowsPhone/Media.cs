@@ -1,7 +1,6 @@
-// Stand-in for the Windows Phone 8 platform: Silverlight brushes, transforms, bitmaps and the
-// render loop's event. Plain: nothing is drawn.
+// Stand-in for the Windows Phone 8 platform: Silverlight brushes, transforms and the render
+// loop's event. Plain: nothing is drawn.
 using System;
-using System.IO;
 
 namespace System.Windows.Media
 {
@@ -65,11 +64,8 @@ namespace System.Windows.Media
     {
         public ScaleTransform()
         {
-            ScaleX = 1.0;
             ScaleY = 1.0;
         }
-
-        public double ScaleX { get; set; }
 
         public double ScaleY { get; set; }
     }
