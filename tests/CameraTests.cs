@@ -233,6 +233,7 @@ namespace CameraLens.Tests
                 Assert.True(frames >= 2);
                 Assert.Equal(reader.BaseStream.Length, reader.BaseStream.Position);
             }
+            Directory.Delete(root, true);
         }
     }
 }
