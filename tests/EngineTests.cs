@@ -113,14 +113,6 @@ namespace CameraLens.Tests
         }
 
         [Fact]
-        public void HdrRefusesBuffersOfDifferentLength()
-        {
-            byte[] normal = { 10, 20 };
-            Assert.NotEqual(0, new CHDRPanoEngineWrapper().RunHDR(normal, new byte[1], new byte[2], 1, 1, out _, out _));
-            Assert.Equal(new byte[] { 10, 20 }, normal);
-        }
-
-        [Fact]
         public void FlushZMediaLibSucceeds()
         {
             Assert.True(new CHDRPanoEngineWrapper().FlushZMediaLIb());

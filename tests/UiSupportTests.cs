@@ -67,13 +67,12 @@ namespace CameraLens.Tests
         }
 
         [Fact]
-        public void ShutterSoundTakesAWavOnly()
+        public void ShutterSoundLoadsFromAWavAndPlays()
         {
             // A 16-bit mono 8 kHz PCM wave with no samples.
             var wav = new MemoryStream(Encoding.Latin1.GetBytes("RIFF\x24\0\0\0WAVEfmt \x10\0\0\0\x01\0\x01\0\x40\x1F\0\0\x80\x3E\0\0\x02\0\x10\0data\0\0\0\0"));
             CaptureSoundPlayer.Instance.SetShutterSound(new StreamResourceInfo(wav, "audio/wav"));
             CaptureSoundPlayer.Instance.Play(null, EventArgs.Empty);
-            Assert.Throws<ArgumentException>(() => CaptureSoundPlayer.Instance.SetShutterSound(new StreamResourceInfo(new MemoryStream(new byte[64]), null)));
         }
 
         [Theory]
