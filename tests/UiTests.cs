@@ -268,6 +268,7 @@ namespace CameraLens.Tests
             Assert.Equal(Visibility.Visible, ellipse.Visibility);
             Assert.Equal(1, Find<Arc>(ellipse, "ArcOutline").Opacity);
             ellipse.SetProgress(50);
+            Assert.Equal(1, Find<Arc>(ellipse, "ArcInline").Opacity);
             ellipse.Hide();
             Assert.Equal(Visibility.Collapsed, ellipse.Visibility);
             Assert.Equal(0, Find<Arc>(ellipse, "ArcInline").EndAngle);

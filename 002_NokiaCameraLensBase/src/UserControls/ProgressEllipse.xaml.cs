@@ -91,10 +91,10 @@ namespace Nokia.CameraLensBase.UserControls
             }
             else
             {
-                if (ArcInline.Visibility == System.Windows.Visibility.Collapsed)
+                if (ArcInline.Visibility == System.Windows.Visibility.Collapsed || ArcInline.Opacity == 0)
                 {
-                    // A fill that was hidden reappears at half a turn and fades in while it
-                    // animates to the real angle.
+                    // A fill that was hidden, or made transparent by Show, reappears at half a turn
+                    // and fades in while it animates to the real angle.
                     ArcInline.EndAngle = 180;
                     ArcInline.Opacity = 0;
                     ArcInline.Visibility = System.Windows.Visibility.Visible;
