@@ -175,7 +175,6 @@ namespace Windows.Phone.Media.Capture
 
         private PhotoCaptureDevice(CameraSensorLocation sensor, Size captureResolution)
         {
-            SensorLocation = sensor;
             CaptureResolution = captureResolution;
             // The preview is the largest one of the capture's aspect ratio, else the first listed.
             var ratio = captureResolution.Width / captureResolution.Height;
@@ -201,8 +200,6 @@ namespace Windows.Phone.Media.Capture
         {
             return AsyncOperation<PhotoCaptureDevice>.FromResult(new PhotoCaptureDevice(sensor, initialResolution));
         }
-
-        public CameraSensorLocation SensorLocation { get; private set; }
 
         public Size CaptureResolution { get; private set; }
 
@@ -316,7 +313,6 @@ namespace Windows.Phone.Media.Capture
 
         private AudioVideoCaptureDevice(CameraSensorLocation sensor, Size captureResolution)
         {
-            SensorLocation = sensor;
             CaptureResolution = captureResolution;
         }
 
@@ -329,8 +325,6 @@ namespace Windows.Phone.Media.Capture
         {
             return AsyncOperation<AudioVideoCaptureDevice>.FromResult(new AudioVideoCaptureDevice(sensor, initialResolution));
         }
-
-        public CameraSensorLocation SensorLocation { get; private set; }
 
         public Size CaptureResolution { get; private set; }
 

@@ -92,17 +92,19 @@ namespace Windows.Storage
         public async Task<StorageFolder> CreateFolderAsync(string name, CreationCollisionOption option)
         {
             string path = System.IO.Path.Combine(Path, name);
-            if (Directory.Exists(path) && option == CreationCollisionOption.FailIfExists)
+            if (Directory.Exists(path))
             {
-                throw new IOException("Folder exists: " + name);
-            }
-            if (Directory.Exists(path) && option == CreationCollisionOption.ReplaceExisting)
-            {
-                Directory.Delete(path, true);
-            }
-            if (Directory.Exists(path) && option == CreationCollisionOption.GenerateUniqueName)
-            {
-                path = UniquePath(path);
+                switch (option)
+                {
+                    case CreationCollisionOption.FailIfExists:
+                        throw new IOException("Folder exists: " + name);
+                    case CreationCollisionOption.ReplaceExisting:
+                        Directory.Delete(path, true);
+                        break;
+                    case CreationCollisionOption.GenerateUniqueName:
+                        path = UniquePath(path);
+                        break;
+                }
             }
             Directory.CreateDirectory(path);
             return new StorageFolder(path);
