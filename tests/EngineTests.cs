@@ -9,46 +9,42 @@ namespace CameraLens.Tests
 {
     public class EngineTests
     {
-        const int W = 32, H = 24;
-        static readonly byte[] Scene = new byte[W * 2 * H * 2];
+        const int W = 32, H = 24, SceneWidth = 176, SceneHeight = 96;
+        static readonly byte[] Scene = new byte[SceneWidth * SceneHeight];
 
         static EngineTests()
         {
             new Random(1).NextBytes(Scene);
         }
 
-        // A viewfinder frame of the scene moved by (x, y) pixels.
-        static byte[] Frame(int x, int y)
+        // A w*h viewfinder frame of the scene with the camera at (x, y).
+        static byte[] Frame(int x, int y, int w = W, int h = H)
         {
-            byte[] frame = new byte[W * H];
-            for (int r = 0; r < H; r++)
-                Array.Copy(Scene, (r + 8 - y) * W * 2 + 8 - x, frame, r * W, W);
+            byte[] frame = new byte[w * h];
+            for (int r = 0; r < h; r++)
+                Array.Copy(Scene, (r + 8 + y) * SceneWidth + 8 + x, frame, r * w, w);
             return frame;
         }
 
-        static byte[] Jpeg(int w, int h, byte r, byte g, byte b)
-        {
-            byte[] rgb = new byte[w * h * 3];
-            for (int i = 0; i < rgb.Length; i += 3)
-            {
-                rgb[i] = r;
-                rgb[i + 1] = g;
-                rgb[i + 2] = b;
-            }
-            using (var stream = new MemoryStream())
-            {
-                new ImageWriter().WriteJpg(rgb, w, h, StbImageWriteSharp.ColorComponents.RedGreenBlue, stream, 90);
-                return stream.ToArray();
-            }
-        }
-
+        // Pans a 120x80 viewfinder over the scene, tracking each frame and adding it to the stitcher
+        // with the tracker's distance, as a lens does.
         static CHDRPanoEngineWrapper Stitched()
         {
             var engine = new CHDRPanoEngineWrapper();
-            engine.InitStitcher(16, 12, 30, 0);
-            engine.AddImageToStitcher(Jpeg(16, 12, 255, 0, 0), 0, 0);
-            engine.AddImageToStitcher(Jpeg(16, 12, 0, 255, 0), 8, 0);
-            engine.AddImageToStitcher(Jpeg(16, 12, 0, 0, 255), 8, 2);
+            engine.InitTracker(120, 80);
+            engine.InitStitcher(120, 80, 30, 0);
+            engine.RunTracker(Frame(0, 0, 120, 80), out _, out _);
+            foreach (var (x, y) in new[] { (0, 0), (24, 6), (44, 3) })
+            {
+                byte[] frame = Frame(x, y, 120, 80);
+                engine.RunTracker(frame, out int dx, out int dy);
+                using (var stream = new MemoryStream())
+                {
+                    new ImageWriter().WriteJpg(frame, 120, 80, StbImageWriteSharp.ColorComponents.Grey, stream, 90);
+                    engine.AddImageToStitcher(stream.ToArray(), dx, dy);
+                }
+                engine.CaptureTracker();
+            }
             Assert.Equal(0, engine.RunStitcher());
             return engine;
         }
@@ -59,8 +55,8 @@ namespace CameraLens.Tests
             var engine = new CHDRPanoEngineWrapper();
             engine.InitTracker(W, H);
             Assert.False(engine.RunTracker(Frame(0, 0), out _, out _));
-            Assert.True(engine.RunTracker(Frame(3, -2), out int dx, out int dy));
-            Assert.Equal((3, -2), (dx, dy));
+            Assert.True(engine.RunTracker(Frame(-8, 6), out int dx, out int dy));
+            Assert.Equal((-8, 6), (dx, dy));
         }
 
         [Fact]
@@ -78,17 +74,21 @@ namespace CameraLens.Tests
         }
 
         [Fact]
-        public void StitchingComposesTheImagesAtTheirDistances()
+        public void StitchingTheTrackedFramesRebuildsTheScene()
         {
             var engine = Stitched();
             Assert.Equal(100, engine.GetStitcherProgress(out bool previewAvailable));
             Assert.True(previewAvailable);
-            var stitched = ImageResult.FromMemory(engine.GetStitchedImage(), StbImageSharp.ColorComponents.RedGreenBlue);
-            var preview = ImageResult.FromMemory(engine.GetPreviewImage(), StbImageSharp.ColorComponents.RedGreenBlue);
-            Assert.Equal((32, 14), (stitched.Width, stitched.Height));
-            Assert.Equal((32, 14), (preview.Width, preview.Height));
-            int last = (8 * 32 + 26) * 3;
-            Assert.True(stitched.Data[last + 2] > 200 && stitched.Data[last] < 60, "the last image is blue at its place");
+            var stitched = ImageResult.FromMemory(engine.GetStitchedImage(), StbImageSharp.ColorComponents.Grey);
+            var preview = ImageResult.FromMemory(engine.GetPreviewImage(), StbImageSharp.ColorComponents.Grey);
+            Assert.Equal((164, 86), (stitched.Width, stitched.Height));
+            Assert.Equal((164, 86), (preview.Width, preview.Height));
+            // The last frame, at (44, 3), lies over the others: it shows the scene there.
+            long difference = 0;
+            for (int r = 0; r < 80; r++)
+                for (int c = 0; c < 120; c++)
+                    difference += Math.Abs(stitched.Data[(3 + r) * 164 + 44 + c] - Scene[(8 + 3 + r) * SceneWidth + 8 + 44 + c]);
+            Assert.InRange(difference / (80 * 120), 0, 20);
         }
 
         [Fact]

@@ -2,14 +2,16 @@
 // computed from what it is given:
 // - Tracker: a viewfinder frame is read as its luminance plane, the first width*height bytes (the Y
 //   of YCbCr). Each frame is compared with the previous one over a window of +-width/4, +-height/4
-//   and the shift with the least mean absolute difference over the overlap is the move; a frame that
-//   is the previous one moved by (dx, dy) pixels gives (dx, dy). RunTracker's distance adds up the
+//   and the shift with the least mean absolute difference over the overlap is the move. The distance
+//   runs the way the camera moves over the scene: a frame whose picture moved by (dx, dy) pixels
+//   inside it (the camera moved by (-dx, -dy)) gives (-dx, -dy). RunTracker's distance adds up the
 //   moves since the last CaptureTracker (or InitTracker), so it is the distance from the position
-//   last taken.
+//   last taken, and a lens hands it to AddImageToStitcher as it is.
 // - Stitcher: each added JPEG is kept with its distance, which (like the tracker's) is taken from the
-//   image added before it, in pixels of the images. RunStitcher places each image at the sum of the
-//   distances so far, later images over earlier ones, on a canvas covering them all, synchronously;
-//   progress is 100 once done. Focal length, direction and capture size are not needed for this.
+//   image added before it, in pixels of the images, and runs the way the camera moved. RunStitcher
+//   places each image at the sum of the distances so far, later images over earlier ones, on a canvas
+//   covering them all, synchronously; progress is 100 once done. Focal length, direction and capture
+//   size are not needed for this.
 // - RunHDR: per-byte weighted average of the three buffers, favouring mid-tones; the merged data is
 //   written into imageDataNormal in place, the caller's only way out for it.
 
@@ -59,7 +61,7 @@ namespace HDRPanoEngine
                 return false;
             }
             int bestX = 0, bestY = 0;
-            long bestSum = long.MaxValue, bestCount = 1;
+            long bestSum = -1, bestCount = 1;
             for (int dy = -h / 4; dy <= h / 4; dy++)
                 for (int dx = -w / 4; dx <= w / 4; dx++)
                 {
@@ -69,7 +71,7 @@ namespace HDRPanoEngine
                             sum += Math.Abs(frame[y * w + x] - previous[(y - dy) * w + x - dx]);
                     // Least mean difference; on a tie the smaller shift.
                     long diff = sum * bestCount - bestSum * count;
-                    if (diff < 0 || diff == 0 && Math.Abs(dx) + Math.Abs(dy) < Math.Abs(bestX) + Math.Abs(bestY))
+                    if (bestSum < 0 || diff < 0 || diff == 0 && Math.Abs(dx) + Math.Abs(dy) < Math.Abs(bestX) + Math.Abs(bestY))
                     {
                         bestSum = sum;
                         bestCount = count;
@@ -77,8 +79,8 @@ namespace HDRPanoEngine
                         bestY = dy;
                     }
                 }
-            trackedX += bestX;
-            trackedY += bestY;
+            trackedX -= bestX;
+            trackedY -= bestY;
             distanceX = trackedX;
             distanceY = trackedY;
             return true;
