@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Concurrent;
 using System.IO;
 using System.IO.IsolatedStorage;
+using System.Linq;
 using System.Threading.Tasks;
 using Nokia.CameraLensBase.MultiJpeg;
 using Xunit;
@@ -54,17 +56,34 @@ namespace CameraLens.Tests
         }
 
         [Fact]
-        public async Task ImageFetchedBringsTheImageAndItsIndex()
+        public async Task ImagesFetchedAtOnceEachComeWithTheirOwnBytesAndIndex()
         {
-            var reader = MultiImage.Load(SavedFile(), MultiImageMode.Open);
-            var fetched = new TaskCompletionSource<MultiImageEventArgs>();
-            reader.ImageFetched += (sender, e) => fetched.TrySetResult((MultiImageEventArgs)e);
+            string name = "multi-" + Guid.NewGuid() + ".mpo";
+            var writer = MultiImage.Load(name, MultiImageMode.Save);
+            for (int i = 0; i < 12; i++)
+                writer.Add(Enumerable.Repeat((byte)i, 4096 + i).ToArray(), new byte[] { (byte)i });
+            writer.Flush();
+            var reader = MultiImage.Load(name, MultiImageMode.Open);
+            var fetched = new ConcurrentQueue<MultiImageEventArgs>();
+            TaskCompletionSource<bool> done = null;
+            reader.ImageFetched += (sender, e) =>
+            {
+                fetched.Enqueue((MultiImageEventArgs)e);
+                if (fetched.Count == 12)
+                    done.TrySetResult(true);
+            };
 
-            Assert.True(reader.ExtractImageByIndexAsync(1));
-
-            MultiImageEventArgs args = await fetched.Task.WaitAsync(TimeSpan.FromSeconds(5));
-            Assert.Equal(Images[1], args.ImageBuffer);
-            Assert.Equal(1, args.Index);
+            for (int round = 0; round < 20; round++)
+            {
+                fetched.Clear();
+                done = new TaskCompletionSource<bool>();
+                for (int i = 0; i < 12; i++)
+                    Assert.True(reader.ExtractImageByIndexAsync(i));
+                await done.Task.WaitAsync(TimeSpan.FromSeconds(10));
+                Assert.Equal(Enumerable.Range(0, 12), fetched.Select(args => args.Index).Order());
+                foreach (var args in fetched)
+                    Assert.Equal(Enumerable.Repeat((byte)args.Index, 4096 + args.Index), args.ImageBuffer);
+            }
         }
 
         [Fact]

@@ -18,7 +18,8 @@ namespace Nokia.CameraLensBase.MultiJpeg
         Stream ThumbnailInMemoryStream(int index);
 
         /// <summary>
-        /// Writes the data behind the image set into the given stream.
+        /// Writes the data behind the image set into the given stream, then closes the stream; the
+        /// album hands over the backing-data file's stream and does not close it.
         /// </summary>
         void SaveBackingData(Stream stream);
     }

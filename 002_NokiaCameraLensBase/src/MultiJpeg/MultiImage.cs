@@ -252,11 +252,15 @@ namespace Nokia.CameraLensBase.MultiJpeg
             var length = offsetEnd - offset;                        
             var buffer = new byte[length];
 
-            _stream.Seek(offset, SeekOrigin.Begin);
-            // Waiting on the handle keeps the read blocking inside the worker thread.
-            var aSyncResult = _stream.BeginRead(buffer, 0, (int)length, null, buffer);
-            aSyncResult.AsyncWaitHandle.WaitOne();
-            _stream.EndRead(aSyncResult);
+            // The workers share the stream, so each one's seek and read must not interleave.
+            lock (_stream)
+            {
+                _stream.Seek(offset, SeekOrigin.Begin);
+                // Waiting on the handle keeps the read blocking inside the worker thread.
+                var aSyncResult = _stream.BeginRead(buffer, 0, (int)length, null, buffer);
+                aSyncResult.AsyncWaitHandle.WaitOne();
+                _stream.EndRead(aSyncResult);
+            }
                         
             var multiImageEventArgs = new MultiImageEventArgs(buffer,index);
             // The result goes through ReportProgress so ImageFetched is raised by the
