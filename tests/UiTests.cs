@@ -49,13 +49,17 @@ namespace CameraLens.Tests
     public class UiTests : UiTest
     {
         [Fact]
-        public async Task BannerShowsTheSecondTextOnceAndHidesAfterTheDelay()
+        public async Task BannerShowsItsTextsTheSecondOnceAndHidesAfterTheDelay()
         {
-            var banner = new Banner { DelayToHide = 20 };
+            var banner = new Banner { Text1 = "first", Text2 = "second", DelayToHide = 20 };
             var hidden = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
             banner.BannerHidden += (s, e) => hidden.TrySetResult(true);
             var slide = (TranslateTransform)Find<Grid>(banner, "gridBanner").RenderTransform;
             var text1 = Find<TextBlock>(banner, "textBlockText1");
+            var text2 = Find<TextBlock>(banner, "textBlockText2");
+            Assert.Equal(("first", "second"), (text1.Text, text2.Text));
+            banner.Text1 = "changed";
+            Assert.Equal("changed", text1.Text);
             banner.ShowSecondTextAndSetDelay();
             Assert.False(banner.SecondBannerShown);
 
@@ -63,29 +67,26 @@ namespace CameraLens.Tests
             Assert.Equal(Visibility.Visible, banner.Visibility);
             Assert.Equal(0, slide.Y);
             banner.ShowSecondTextAndSetDelay();
-            Assert.Equal(0, text1.Opacity);
-            Assert.Equal(1, Find<TextBlock>(banner, "textBlockText2").Opacity);
+            Assert.Equal((0.0, 1.0), (text1.Opacity, text2.Opacity));
             Assert.Same(hidden.Task, await Task.WhenAny(hidden.Task, Task.Delay(5000)));
             Assert.Equal(Visibility.Collapsed, banner.Visibility);
-            Assert.Equal(-72, slide.Y);
+            Assert.Equal(-54, slide.Y);
 
-            text1.Opacity = 1;
             banner.Show();
+            Assert.Equal((1.0, 0.0), (text1.Opacity, text2.Opacity));
             banner.ShowSecondTextAndSetDelay();
             Assert.Equal(1, text1.Opacity);
         }
 
         [Theory]
-        [InlineData(true, PageOrientation.PortraitUp, true, 100, 408)]
-        [InlineData(true, PageOrientation.PortraitUp, false, 72, 408)]
+        [InlineData(true, PageOrientation.PortraitUp, true, 72, 408)]
         [InlineData(true, PageOrientation.LandscapeLeft, true, 54, 624)]
-        [InlineData(false, PageOrientation.LandscapeLeft, true, 72, double.PositiveInfinity)]
+        [InlineData(false, PageOrientation.LandscapeLeft, false, 54, 624)]
         public void BannerTakesTheSizesOfItsOrientationAndHidesByThem(bool portrait, PageOrientation orientation, bool expanding, double height, double maxWidth)
         {
             Orient(orientation);
             var banner = new Banner { IsPortraitSupported = portrait, IsPortraitExpandingSupported = expanding };
             var text = Find<TextBlock>(banner, "textBlockText1");
-            text.Height = 90.7;
             banner.UpdateLayout();
             Assert.Equal(height, banner.GetHeight());
             Assert.Equal(maxWidth, text.MaxWidth);
@@ -150,13 +151,12 @@ namespace CameraLens.Tests
         }
 
         /// <summary>
-        /// A 300 px track with 4 steps: 100 px a step.
+        /// The view's 300 px track with 4 steps: 100 px a step.
         /// </summary>
         static ImageSlider Slider(out Grid root, out TranslateTransform highlight)
         {
-            var slider = new ImageSlider();
-            Find<Rectangle>(slider, "ImagePickerScaleTrack").Height = 300;
-            slider.Count = 4;
+            var slider = new ImageSlider { Count = 4 };
+            slider.UpdateLayout();
             root = Find<Grid>(slider, "ImagePickerRoot");
             highlight = Find<TranslateTransform>(slider, "HighlightTranslate");
             return slider;

@@ -97,6 +97,11 @@ namespace System.Windows.Controls
         public IEnumerable ItemsSource { get; set; }
 
         /// <summary>
+        /// The item's property that each entry shows.
+        /// </summary>
+        public string DisplayMemberPath { get; set; }
+
+        /// <summary>
         /// Setting another item, as a pick on the screen does, raises SelectionChanged.
         /// </summary>
         public object SelectedItem

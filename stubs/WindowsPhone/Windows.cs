@@ -201,15 +201,29 @@ namespace System.Windows
         }
 
         /// <summary>
-        /// The changed callback runs only when the value differs from the one held.
+        /// Raised after a property's value changes; the bindings that take this object as their
+        /// source follow it.
+        /// </summary>
+        internal event Action<DependencyProperty> ValueChanged;
+
+        /// <summary>
+        /// The changed callback and ValueChanged run only when the value differs from the one held.
         /// </summary>
         public void SetValue(DependencyProperty property, object value)
         {
             object oldValue = GetValue(property);
             values[property] = value;
-            if (!Equals(oldValue, value) && property.Metadata != null && property.Metadata.PropertyChangedCallback != null)
+            if (Equals(oldValue, value))
+            {
+                return;
+            }
+            if (property.Metadata != null && property.Metadata.PropertyChangedCallback != null)
             {
                 property.Metadata.PropertyChangedCallback(this, new DependencyPropertyChangedEventArgs(property, oldValue, value));
+            }
+            if (ValueChanged != null)
+            {
+                ValueChanged(property);
             }
         }
     }

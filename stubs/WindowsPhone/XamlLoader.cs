@@ -3,7 +3,9 @@
 // component. Element types come from the default xmlns (the stand-in's System.Windows.*
 // namespaces) or a clr-namespace; attributes are converted to the property's type; x:Name goes
 // into the view's name scope; event attributes are wired to the component's handler methods;
-// {StaticResource} is looked up in the view's and then the application's resources.
+// {StaticResource} is looked up in the view's and then the application's resources. The one
+// binding taken is the one-way {Binding Path, ElementName=name}: once the view is built, the target
+// property takes the named element's dependency property and follows its later changes.
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
@@ -23,6 +25,7 @@ namespace System.Windows
 
         private readonly object component;
         private readonly Dictionary<string, object> scope = new Dictionary<string, object>();
+        private readonly List<Action> bindings = new List<Action>();
 
         private XamlLoader(object component)
         {
@@ -39,7 +42,13 @@ namespace System.Windows
                 {
                     throw new IOException("Cannot locate resource " + uri);
                 }
-                new XamlLoader(component).Fill(component, XElement.Load(stream));
+                var loader = new XamlLoader(component);
+                loader.Fill(component, XElement.Load(stream));
+                // The bindings are joined once every name is in the scope.
+                foreach (Action bind in loader.bindings)
+                {
+                    bind();
+                }
             }
         }
 
@@ -147,7 +156,32 @@ namespace System.Windows
                 return;
             }
             PropertyInfo property = Member(target, name);
+            if (text.StartsWith("{Binding "))
+            {
+                bindings.Add(() => Bind(target, property, text));
+                return;
+            }
             property.SetValue(target, Convert(text, property.PropertyType));
+        }
+
+        /// <summary>
+        /// "{Binding Text1, ElementName=banner}": the target property takes the named element's
+        /// Text1Property now and again whenever it changes.
+        /// </summary>
+        private void Bind(object target, PropertyInfo property, string text)
+        {
+            string[] parts = text.Substring(9).TrimEnd('}').Split(',').Select(p => p.Trim()).ToArray();
+            string elementName = parts.Single(p => p.StartsWith("ElementName=")).Substring(12);
+            var source = (DependencyObject)scope[elementName];
+            var sourceProperty = (DependencyProperty)source.GetType().GetField(parts[0] + "Property", BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy).GetValue(null);
+            property.SetValue(target, source.GetValue(sourceProperty));
+            source.ValueChanged += changed =>
+            {
+                if (changed == sourceProperty)
+                {
+                    property.SetValue(target, source.GetValue(sourceProperty));
+                }
+            };
         }
 
         private static PropertyInfo Member(object target, string name)
