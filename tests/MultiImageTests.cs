@@ -56,7 +56,7 @@ namespace CameraLens.Tests
         }
 
         [Fact]
-        public async Task ImagesFetchedAtOnceEachComeWithTheirOwnBytesAndIndex()
+        public async Task ImagesFetchedAtOnceOrBesideSyncReadsEachComeWithTheirOwnBytesAndIndex()
         {
             string name = "multi-" + Guid.NewGuid() + ".mpo";
             var writer = MultiImage.Load(name, MultiImageMode.Save);
@@ -79,6 +79,9 @@ namespace CameraLens.Tests
                 done = new TaskCompletionSource<bool>();
                 for (int i = 0; i < 12; i++)
                     Assert.True(reader.ExtractImageByIndexAsync(i));
+                var until = DateTime.Now.AddSeconds(10);
+                for (int i = 0; !done.Task.IsCompleted && DateTime.Now < until; i = (i + 1) % 12)
+                    Assert.Equal(Enumerable.Repeat((byte)i, 4096 + i), reader.ExtractImageByIndex(i));
                 await done.Task.WaitAsync(TimeSpan.FromSeconds(10));
                 Assert.Equal(Enumerable.Range(0, 12), fetched.Select(args => args.Index).Order());
                 foreach (var args in fetched)
@@ -87,7 +90,7 @@ namespace CameraLens.Tests
         }
 
         [Fact]
-        public void IndexOutsideTheContainerOrSavingOverDataIsRefused()
+        public void IndexOutsideTheContainerMissingFileOrSavingOverDataIsRefused()
         {
             var reader = MultiImage.Load(SavedFile(), MultiImageMode.Open);
 
@@ -95,6 +98,7 @@ namespace CameraLens.Tests
             Assert.Null(reader.ExtractImageByIndex(-1));
             Assert.False(reader.ExtractImageByIndexAsync(2));
             Assert.Null(MultiImage.Load(new MemoryStream(Images[0]), MultiImageMode.Save));
+            Assert.Null(MultiImage.Load("missing.mpo", MultiImageMode.Open));
         }
 
         /// <summary>

@@ -114,8 +114,7 @@ namespace Nokia.CameraLensBase
 
         /// <summary>
         /// The hide delay also covers the show animation, e.g. 3000 plus a 300 ms animation hides
-        /// after 3300 ms. Milliseconds is only the part below one second, so a 1.5 s animation adds
-        /// just 500.
+        /// after 3300 ms.
         /// </summary>
         public void ShowSecondTextAndSetDelay()
         {
@@ -125,7 +124,7 @@ namespace Nokia.CameraLensBase
                 storyboardShowSecondText.Begin();
                 SecondBannerShown = true;
                 Helpers.ExecuteWithDelay ( () => { Hide(); },
-                    DelayToHide + animationShowBanner.Duration.TimeSpan.Milliseconds );
+                    DelayToHide + (int)animationShowBanner.Duration.TimeSpan.TotalMilliseconds );
             }
         }
 

@@ -23,6 +23,7 @@ namespace Nokia.CameraLensBase
         static DateTime lastDate;
 
         static Mutex mutex = new Mutex(false, "appSettings");
+        static object saveLock = new object();
 
 
         /// <summary>
@@ -281,47 +282,52 @@ namespace Nokia.CameraLensBase
         /// </summary>
         public static void SaveImage(string fileName, string thumbnailName)
         {
-            DateTime today = DateTime.Today;
-            // The date is rechecked at save time so numbering restarts when the app runs across
-            // midnight.
-            if (lastDate != today)
+            // Saves run on background threads too, so the day, the counter and its stored copy
+            // change under one lock.
+            lock (saveLock)
             {
-                lastDate = today;
-                lastIndex = -1; // will increase to zero afterwards
-            }
-
-            // The counter is pre-incremented, so -1 becomes 0 for the first save of a day. The
-            // name is the date plus a four-digit counter, e.g. 7 on 5 March 2024 gives
-            // NWP_240305_0007.jpg; past 9999 the counter just grows wider.
-            string newName = String.Format("NWP_{0:yyMMdd}_{1:0000}.jpg", lastDate, ++lastIndex);
-            using (IsolatedStorageFile isoStore = IsolatedStorageFile.GetUserStoreForApplication())
-            {
-                // Outside the debugger a missing source or failed move throws, and the counter has
-                // already advanced, so that number is skipped.
-                if (isoStore.FileExists(fileName))
+                DateTime today = DateTime.Today;
+                // The date is rechecked at save time so numbering restarts when the app runs across
+                // midnight.
+                if (lastDate != today)
                 {
-                    isoStore.MoveFile(fileName, newName);
-                    if (isoStore.FileExists(newName))
+                    lastDate = today;
+                    lastIndex = -1; // will increase to zero afterwards
+                }
+
+                // The counter is pre-incremented, so -1 becomes 0 for the first save of a day. The
+                // name is the date plus a four-digit counter, e.g. 7 on 5 March 2024 gives
+                // NWP_240305_0007.jpg; past 9999 the counter just grows wider.
+                string newName = String.Format("NWP_{0:yyMMdd}_{1:0000}.jpg", lastDate, ++lastIndex);
+                using (IsolatedStorageFile isoStore = IsolatedStorageFile.GetUserStoreForApplication())
+                {
+                    // Outside the debugger a missing source or failed move throws, and the counter has
+                    // already advanced, so that number is skipped.
+                    if (isoStore.FileExists(fileName))
                     {
-                        SaveImageToMediaLibrary(newName);
+                        isoStore.MoveFile(fileName, newName);
+                        if (isoStore.FileExists(newName))
+                        {
+                            SaveImageToMediaLibrary(newName);
+                        }
+                        else if (!Debugger.IsAttached)
+                        {
+                            throw new Exception();
+                        }
                     }
                     else if (!Debugger.IsAttached)
                     {
                         throw new Exception();
+                        // something went wrong if we don't obtain picture file anymore
                     }
                 }
-                else if (!Debugger.IsAttached)
-                {
-                    throw new Exception();
-                    // something went wrong if we don't obtain picture file anymore
-                }
+                // The moved file and the thumbnail are removed from isolated storage after the copy to
+                // the camera roll, so the original fileName no longer exists once this returns.
+                IsoStorage.DeleteFilesFromIsolatedStorage(new List<string> { newName, thumbnailName });
+                // Runs after every save, so a restart on the same day continues the counter instead of
+                // reusing a name.
+                UpdateLastIndexToIsolatedStorage();
             }
-            // The moved file and the thumbnail are removed from isolated storage after the copy to
-            // the camera roll, so the original fileName no longer exists once this returns.
-            IsoStorage.DeleteFilesFromIsolatedStorage(new List<string> { newName, thumbnailName });
-            // Runs after every save, so a restart on the same day continues the counter instead of
-            // reusing a name.
-            UpdateLastIndexToIsolatedStorage();
         }
 
         /// <summary>

@@ -260,7 +260,7 @@ namespace Nokia.CameraLensBase
 
         public void CancelAutoFocus()
         {
-            if (asyncFocusOperation != null && asyncFocusOperation.Status == AsyncStatus.Started && ReadyToCapture)
+            if (asyncFocusOperation != null && asyncFocusOperation.Status == AsyncStatus.Started)
             {
                 asyncFocusOperation.Cancel();
             }
@@ -280,8 +280,7 @@ namespace Nokia.CameraLensBase
             {
                 await CreateCaptureSequence();
             }
-            // This stays false until Sequence_BuffersAvailable runs. CancelAutoFocus cancels
-            // focusing only while it is true.
+            // This stays false until Sequence_BuffersAvailable runs.
             ReadyToCapture = false;
 
             if (focus)

@@ -91,7 +91,7 @@ namespace Nokia.CameraLensBase.MediaLibrary
             }            
         }
 
-        async private void CreatePictureFolder(string albumName)
+        async private Task CreatePictureFolder(string albumName)
         {
             // OpenIfExists lets this run before every write or refresh without failing on an album
             // that already exists.
@@ -144,12 +144,16 @@ namespace Nokia.CameraLensBase.MediaLibrary
                 var folder = await GetPictureFolder();
                 var file = await folder.GetFileAsync(imageName);
                 await file.DeleteAsync(StorageDeleteOption.PermanentDelete);
+                // Only a deleted image was counted, and only while the count is above zero.
+                if (imageName.EndsWith(ImageFileExtension) && this.numberOfFilesInAlbum > 0)
+                {
+                    this.numberOfFilesInAlbum--;
+                }
             }
             catch (System.IO.FileNotFoundException)
             {
                 // no-op, doesn't exist anymore
             }
-            this.numberOfFilesInAlbum--;
         }
 
         public async Task<bool> DeleteAlbumFiles()
@@ -230,7 +234,7 @@ namespace Nokia.CameraLensBase.MediaLibrary
         {
             try
             {
-                this.CreatePictureFolder(this.AlbumName);
+                await this.CreatePictureFolder(this.AlbumName);
                 var files = await this.GetAlbumFilesAsync();
                 // FileCount includes every file in the folder, including thumbnails and backing
                 // data.
@@ -335,7 +339,7 @@ namespace Nokia.CameraLensBase.MediaLibrary
         /// </summary>
         async private Task<StorageFile> CreateAlbumFileAsync(string name, CreationCollisionOption option = CreationCollisionOption.ReplaceExisting)
         {
-            this.CreatePictureFolder(this.AlbumName);
+            await this.CreatePictureFolder(this.AlbumName);
             var picturesFolder = await GetPictureFolder();
             var file = await picturesFolder.CreateFileAsync(name, option);
             return file;
@@ -505,7 +509,6 @@ namespace Nokia.CameraLensBase.MediaLibrary
             // After a video, LastStoredFile names an "mp4" file. A following AddThumbnailAsync
             // would then be named after the video.
             this.LastStoredFile.Value = file.GetFileName;
-            this.numberOfFilesInAlbum++;
         }
 
         async public Task<string[]> AddImageSetAsync(IImageData imdata, int coverIndex = 0)

@@ -247,9 +247,11 @@ namespace Nokia.CameraLensBase.MultiJpeg
             bool retVal = false;
             using (var iStore = IsolatedStorageFile.GetUserStoreForApplication())
             {
-                var stream = iStore.OpenFile(filename, FileMode.Open, FileAccess.Read);
-                retVal = AddImage(stream, number);
-                stream.Close();
+                using (var stream = iStore.OpenFile(filename, FileMode.Open, FileAccess.Read))
+                {
+                    retVal = AddImage(stream, number);
+                    stream.Close();
+                }
             }
             return retVal;
         }

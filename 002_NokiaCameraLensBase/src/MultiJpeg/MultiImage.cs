@@ -81,11 +81,19 @@ namespace Nokia.CameraLensBase.MultiJpeg
             {
                 using (var iso = IsolatedStorageFile.GetUserStoreForApplication())
                 {
+                    if (!iso.FileExists(filename))
+                    {
+                        return false;
+                    }
                     _stream = iso.OpenFile(filename,System.IO.FileMode.Open,System.IO.FileAccess.Read);                    
                 }
                 // Only Open mode parses the table; in Save mode the table stays empty until Flush
                 // writes it.
                 success = LoadTable();
+                if (!success)
+                {
+                    _stream.Close();
+                }
             }
 
             return success;
@@ -173,20 +181,24 @@ namespace Nokia.CameraLensBase.MultiJpeg
 
             var offset = _lookupTable.GetThumbsOffset();
 
-            for (int i = 0; i < _lookupTable.ImagesNumber; ++i)
+            // Workers fetching images read the same stream under this lock.
+            lock (_stream)
             {
-                _stream.Seek(offset, SeekOrigin.Begin);
-                var buffer = new byte[_lookupTable.ThumbLengths[i]];
-                var current = 0;
-                int count;
-                // Read may return fewer bytes than asked, so the loop repeats until the buffer is
-                // full or the stream ends.
-                while ((count = _stream.Read(buffer, current, (int)_lookupTable.ThumbLengths[i] - current)) > 0)
+                for (int i = 0; i < _lookupTable.ImagesNumber; ++i)
                 {
-                   current += count;
+                    _stream.Seek(offset, SeekOrigin.Begin);
+                    var buffer = new byte[_lookupTable.ThumbLengths[i]];
+                    var current = 0;
+                    int count;
+                    // Read may return fewer bytes than asked, so the loop repeats until the buffer is
+                    // full or the stream ends.
+                    while ((count = _stream.Read(buffer, current, (int)_lookupTable.ThumbLengths[i] - current)) > 0)
+                    {
+                       current += count;
+                    }
+                    thumbsList.Add(buffer);
+                    offset += _lookupTable.ThumbLengths[i];
                 }
-                thumbsList.Add(buffer);
-                offset += _lookupTable.ThumbLengths[i];
             }
 
             return thumbsList;
@@ -212,12 +224,16 @@ namespace Nokia.CameraLensBase.MultiJpeg
             var buffer = new byte[length];
             var current = 0;
 
-            _stream.Seek(offset, SeekOrigin.Begin);
-            
-            int count;
-            while ((count = _stream.Read(buffer, current, (int)length - current)) > 0)
+            // Workers fetching images read the same stream under this lock.
+            lock (_stream)
             {
-                current += count;
+                _stream.Seek(offset, SeekOrigin.Begin);
+                
+                int count;
+                while ((count = _stream.Read(buffer, current, (int)length - current)) > 0)
+                {
+                    current += count;
+                }
             }
             return buffer;
         }
@@ -256,10 +272,18 @@ namespace Nokia.CameraLensBase.MultiJpeg
             lock (_stream)
             {
                 _stream.Seek(offset, SeekOrigin.Begin);
-                // Waiting on the handle keeps the read blocking inside the worker thread.
-                var aSyncResult = _stream.BeginRead(buffer, 0, (int)length, null, buffer);
-                aSyncResult.AsyncWaitHandle.WaitOne();
-                _stream.EndRead(aSyncResult);
+                // Waiting on the handle keeps the read blocking inside the worker thread. A read may
+                // return fewer bytes than asked, so it repeats until the buffer is full or the
+                // stream ends.
+                var current = 0;
+                int count;
+                do
+                {
+                    var aSyncResult = _stream.BeginRead(buffer, current, (int)length - current, null, buffer);
+                    aSyncResult.AsyncWaitHandle.WaitOne();
+                    count = _stream.EndRead(aSyncResult);
+                    current += count;
+                } while (count > 0 && current < length);
             }
                         
             var multiImageEventArgs = new MultiImageEventArgs(buffer,index);

@@ -89,7 +89,10 @@ namespace Nokia.CameraLensBase.CustomControls.FakeGalleryModels
         {
             StreamResourceInfo sr = Application.GetResourceStream(new Uri(path, UriKind.Relative));
             BitmapImage image = new BitmapImage();
-            image.SetSource(sr.Stream);
+            using (sr.Stream)
+            {
+                image.SetSource(sr.Stream);
+            }
             ImageItem item = new ImageItem() { Image = image };
             return item;
         }
