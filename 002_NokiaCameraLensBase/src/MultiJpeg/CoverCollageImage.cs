@@ -250,7 +250,6 @@ namespace Nokia.CameraLensBase.MultiJpeg
                 using (var stream = iStore.OpenFile(filename, FileMode.Open, FileAccess.Read))
                 {
                     retVal = AddImage(stream, number);
-                    stream.Close();
                 }
             }
             return retVal;
