@@ -18,7 +18,6 @@ namespace HDRPanoEngineWrapper
         public void AddImageToStitcher(byte[] jpegData, int distanceX, int distanceY)
         {
             engine.AddImageToStitcher(jpegData, distanceX, distanceY);
-            return;
         }
 
         public bool CaptureTracker()
@@ -44,10 +43,8 @@ namespace HDRPanoEngineWrapper
 
         public void CancelStitching()
         {
-            bool b;
-            // The discarded out value is required by the call signature; passing true is what
-            // distinguishes cancel from a plain progress query.
-            engine.GetStitcherProgress(true, out b);
+            // Passing true is what distinguishes cancel from a plain progress query.
+            engine.GetStitcherProgress(true, out _);
         }
 
         public void InitStitcher(int captureWidth, int captureHeight, int focalLength, int direction)
