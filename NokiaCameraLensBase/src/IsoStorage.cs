@@ -95,13 +95,9 @@ namespace Nokia.CameraLensBase
 
         public static Stream CreateFile(string filename)
         {
-            var stream = new MemoryStream();
-
             using (var iStore = IsolatedStorageFile.GetUserStoreForApplication())
             {
-                var iStoreStream = iStore.CreateFile(filename);
-
-                return iStoreStream;
+                return iStore.CreateFile(filename);
             }
         }
 

@@ -383,8 +383,7 @@ namespace Nokia.CameraLensBase
             }
 
             // Check for count.
-            int count = 0;
-            count = thumbnailFiles.Count;            
+            int count = thumbnailFiles.Count;
 
             // With defaults, a second group or a 22nd image triggers the save. Only the oldest
             // group is handed off per call, so a caller may need to call repeatedly.

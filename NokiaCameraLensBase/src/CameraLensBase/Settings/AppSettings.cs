@@ -24,10 +24,10 @@ namespace CameraLensBase.Settings
         /// </summary>
         static AppSettings()
         {
-            InstancePointer = new AppSettings(1);
+            InstancePointer = new AppSettings();
         }
 
-        private AppSettings(int param)
+        private AppSettings()
         {
             LowEndDevice = false;
 
