@@ -341,8 +341,7 @@ namespace Nokia.CameraLensBase.MediaLibrary
         {
             await this.CreatePictureFolder(this.AlbumName);
             var picturesFolder = await GetPictureFolder();
-            var file = await picturesFolder.CreateFileAsync(name, option);
-            return file;
+            return await picturesFolder.CreateFileAsync(name, option);
         }
 
         internal async Task<Stream> GetFileStreamForWriting(string name)
@@ -350,8 +349,7 @@ namespace Nokia.CameraLensBase.MediaLibrary
             try
             {
                 var file = await this.CreateAlbumFileAsync(name);
-                var stream = await file.OpenStreamForWriteAsync();
-                return stream;
+                return await file.OpenStreamForWriteAsync();
             }
             catch (System.IO.FileNotFoundException)
             {
@@ -380,10 +378,10 @@ namespace Nokia.CameraLensBase.MediaLibrary
                 using (var outStream = fs.GetOutputStreamAt(0))
                 {
                     // Get the stream representation.
-                    using (Stream outputSteam = outStream.AsStreamForWrite())
+                    using (Stream outputStream = outStream.AsStreamForWrite())
                     {
-                        await fileStream.CopyToAsync(outputSteam);
-                        await outputSteam.FlushAsync();
+                        await fileStream.CopyToAsync(outputStream);
+                        await outputStream.FlushAsync();
                     }
                 }
             }
@@ -417,7 +415,7 @@ namespace Nokia.CameraLensBase.MediaLibrary
         /// </summary>
         public async Task<string> AddBackingDataAsync(Stream fileStream)
         {
-            string lastBackingDataName = this.GetBackingDataNameForImageName(LastStoredFile.Value); ;          
+            string lastBackingDataName = this.GetBackingDataNameForImageName(LastStoredFile.Value);
             await this.AddFileAsync(fileStream, lastBackingDataName, CreationCollisionOption.ReplaceExisting);
 
             if (this.BackingDataSaved != null)

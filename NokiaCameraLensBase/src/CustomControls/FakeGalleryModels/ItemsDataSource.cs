@@ -93,8 +93,7 @@ namespace Nokia.CameraLensBase.CustomControls.FakeGalleryModels
             {
                 image.SetSource(sr.Stream);
             }
-            ImageItem item = new ImageItem() { Image = image };
-            return item;
+            return new ImageItem() { Image = image };
         }
 
 
