@@ -122,9 +122,7 @@ namespace Nokia.CameraLensBase.MultiJpeg
 
         private bool LoadTable()
         {
-            var success = _lookupTable.Read(_stream);            
-
-            return success;
+            return _lookupTable.Read(_stream);
         }
 
         /// <summary>

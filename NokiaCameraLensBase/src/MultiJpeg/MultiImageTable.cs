@@ -47,13 +47,12 @@ namespace Nokia.CameraLensBase.MultiJpeg
             var tableEnd = len - sizeof(long) * 2;
 
             var buffer = new byte[sizeof(long)];
-            var value = 0;
+            var current = 0;
             int count = 0;
-            value = 0;
             stream.Seek(len - sizeof(int) * 2, SeekOrigin.Begin);
-            while ((count = stream.Read(buffer, value, sizeof(long) - value)) > 0)
+            while ((count = stream.Read(buffer, current, sizeof(long) - current)) > 0)
             {
-                value += count;
+                current += count;
             }
             // The four characters are each stored as 2 bytes, matching how Write emits them.
             bool isTableSupported = (System.BitConverter.ToChar(buffer, 0) == 'M');
@@ -66,11 +65,11 @@ namespace Nokia.CameraLensBase.MultiJpeg
             }
 
             var buffertableoffset = new byte[sizeof(long)];
-            value = 0;
+            current = 0;
             stream.Seek(len - sizeof(long) * 2, SeekOrigin.Begin);
-            while ((count = stream.Read(buffertableoffset, value, sizeof(long) - value)) > 0)
+            while ((count = stream.Read(buffertableoffset, current, sizeof(long) - current)) > 0)
             {
-                value += count;
+                current += count;
             }
 
             LookupTableOffset = System.BitConverter.ToInt64(buffertableoffset, 0);
@@ -82,11 +81,11 @@ namespace Nokia.CameraLensBase.MultiJpeg
             }
 
             var bufferlookup = new byte[sizeof(long)];
-            value = 0;
+            current = 0;
             stream.Seek(LookupTableOffset, SeekOrigin.Begin);
-            while ((count = stream.Read(bufferlookup, value, sizeof(long) - value)) > 0)
+            while ((count = stream.Read(bufferlookup, current, sizeof(long) - current)) > 0)
             {
-                value += count;
+                current += count;
             }
 
             // The cover length is written as 8 bytes, and only its low 4 bytes are decoded here.
@@ -97,10 +96,10 @@ namespace Nokia.CameraLensBase.MultiJpeg
             }
 
             var bufferfiles = new byte[sizeof(int)];
-            value = 0;
-            while ((count = stream.Read(bufferfiles, value, sizeof(int) - value)) > 0)
+            current = 0;
+            while ((count = stream.Read(bufferfiles, current, sizeof(int) - current)) > 0)
             {
-                value += count;
+                current += count;
             }
 
             ImagesNumber = System.BitConverter.ToInt32(bufferfiles, 0);
@@ -116,38 +115,38 @@ namespace Nokia.CameraLensBase.MultiJpeg
 
             for (int i = 0; i < ImagesNumber; ++i)
             {
-                var bufferImageOffset = new byte[sizeof(long)];
-                value = 0;
-                while ((count = stream.Read(bufferImageOffset, value, sizeof(long) - value)) > 0)
+                var bufferImageLen = new byte[sizeof(long)];
+                current = 0;
+                while ((count = stream.Read(bufferImageLen, current, sizeof(long) - current)) > 0)
                 {
-                    value += count;
+                    current += count;
                 }
-                var len1 = System.BitConverter.ToInt64(bufferImageOffset, 0);
+                var imageLength = System.BitConverter.ToInt64(bufferImageLen, 0);
                 // Each length is checked against the space still free before the table, so the
                 // images and thumbnails together can never run past it.
-                if (len1 < 0 || len1 > LookupTableOffset - dataEnd)
+                if (imageLength < 0 || imageLength > LookupTableOffset - dataEnd)
                 {
                     return false;
                 }
-                dataEnd += len1;
-                ImageLengths.Add(len1);
+                dataEnd += imageLength;
+                ImageLengths.Add(imageLength);
             }
 
             for (int i = 0; i < ImagesNumber; ++i)
             {
                 var bufferThumbLen = new byte[sizeof(long)];
-                value = 0;
-                while ((count = stream.Read(bufferThumbLen, value, sizeof(long) - value)) > 0)
+                current = 0;
+                while ((count = stream.Read(bufferThumbLen, current, sizeof(long) - current)) > 0)
                 {
-                    value += count;
+                    current += count;
                 }
-                var lentmp = System.BitConverter.ToInt64(bufferThumbLen, 0);
-                if (lentmp < 0 || lentmp > LookupTableOffset - dataEnd)
+                var thumbLength = System.BitConverter.ToInt64(bufferThumbLen, 0);
+                if (thumbLength < 0 || thumbLength > LookupTableOffset - dataEnd)
                 {
                     return false;
                 }
-                dataEnd += lentmp;
-                ThumbLengths.Add(lentmp);
+                dataEnd += thumbLength;
+                ThumbLengths.Add(thumbLength);
             }
 
             return true;
@@ -174,8 +173,8 @@ namespace Nokia.CameraLensBase.MultiJpeg
 
             foreach (var i in ImageLengths)
             {
-                var cover2 = System.BitConverter.GetBytes(i);
-                foreach (var j in cover2)
+                var lengthBytes = System.BitConverter.GetBytes(i);
+                foreach (var j in lengthBytes)
                 {
                     resultfs.WriteByte(j);
                 }
@@ -183,8 +182,8 @@ namespace Nokia.CameraLensBase.MultiJpeg
 
             foreach (var i in ThumbLengths)
             {
-                var cover2 = System.BitConverter.GetBytes(i);
-                foreach (var j in cover2)
+                var lengthBytes = System.BitConverter.GetBytes(i);
+                foreach (var j in lengthBytes)
                 {
                     resultfs.WriteByte(j);
                 }
@@ -212,19 +211,16 @@ namespace Nokia.CameraLensBase.MultiJpeg
         public long GetImageOffset(int index)
         {
             long imageOffset = 0;
-            int i = 0;
-            for (i = 0; i < index; i++)
+            for (int i = 0; i < index; i++)
             {
                 imageOffset += ImageLengths[i];
             }
-            long offset = CoverImageSupported ? CoverImageLenAllocated + imageOffset : CoverImageLen + imageOffset;
-            return offset;
+            return CoverImageSupported ? CoverImageLenAllocated + imageOffset : CoverImageLen + imageOffset;
         }
 
         public long GetThumbsOffset()
         {
-            long thumbOffset = CoverImageSupported ? CoverImageLenAllocated + ImageLengths.Sum() : CoverImageLen + ImageLengths.Sum();
-            return thumbOffset;
+            return CoverImageSupported ? CoverImageLenAllocated + ImageLengths.Sum() : CoverImageLen + ImageLengths.Sum();
         }        
    }
 }
