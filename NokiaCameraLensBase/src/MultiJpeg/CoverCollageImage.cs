@@ -23,7 +23,7 @@ namespace Nokia.CameraLensBase.MultiJpeg
         /// <summary>
         /// Highest tile number accepted, so tile numbers run from 0 to 5.
         /// </summary>
-        private readonly int _numImages;
+        private readonly int _maxTileNumber;
         private Rect _img0;
         private Rect _img1;
         private Rect _img2;
@@ -43,7 +43,7 @@ namespace Nokia.CameraLensBase.MultiJpeg
 
         public CoverCollageImage()
         {
-            _numImages = 5;
+            _maxTileNumber = 5;
             BorderWidth = 36;
             Width = 3552;
             Height = 1998;
@@ -118,7 +118,7 @@ namespace Nokia.CameraLensBase.MultiJpeg
         /// </summary>
         public bool AddImage(Stream stream, int number)
         {
-            if (number > _numImages || number < 0)
+            if (number > _maxTileNumber || number < 0)
             {
                 return false;
             }
@@ -139,7 +139,7 @@ namespace Nokia.CameraLensBase.MultiJpeg
                 {
                     // Tile 0 is decoded at the full canvas size, 3552x1998, and then copied into
                     // its 2480-wide area.
-                    wb = LoadWriteableBitmap(stream, 3552, 1998);
+                    wb = LoadWriteableBitmap(stream, Width, Height);
                     if (wb == null)
                     {
                         return false;
@@ -239,7 +239,7 @@ namespace Nokia.CameraLensBase.MultiJpeg
         /// </summary>
         public bool AddImage(string filename, int number)
         {
-            if (number > _numImages || number < 0)
+            if (number > _maxTileNumber || number < 0)
             {
                 return false;
             }
@@ -370,7 +370,7 @@ namespace Nokia.CameraLensBase.MultiJpeg
        public static List<int> IndexList(int length)
        {
            var returnList = new List<int>();
-           for (int i = 0; i < 6; i++)
+           for (int i = 0; i < _coverImageAmount; i++)
            {
                returnList.Add(ListImageIndexForIndexInList(i, length));
            }
@@ -384,7 +384,7 @@ namespace Nokia.CameraLensBase.MultiJpeg
        /// </summary>
        public static int ListImageIndexForIndexInList(int index, int length)
        {
-           if (length < 6 || index >= 6)
+           if (length < _coverImageAmount || index >= _coverImageAmount)
            {
                return 0;
            }
