@@ -383,8 +383,8 @@ namespace Nokia.CameraLensBase
         /// <param name="o"></param>
         void Sequence_BuffersAvailable(CameraCaptureSequence s, object o)
         {
-            ImageCapturedEventArgs x = captureStreams.ElementAt(0);
-            if (x.ImageStream.Length == 0 || x.ThumbnailStream.Length == 0)
+            ImageCapturedEventArgs captured = captureStreams.ElementAt(0);
+            if (captured.ImageStream.Length == 0 || captured.ThumbnailStream.Length == 0)
             {
                 if (System.Diagnostics.Debugger.IsAttached)
                 {
@@ -394,7 +394,7 @@ namespace Nokia.CameraLensBase
 
             if (ImageAvailable != null)
             {
-                ImageAvailable(this, x);
+                ImageAvailable(this, captured);
             }
             // This drops the sequence and its stream list, so the next capture rebuilds both.
             // ImageAvailable handlers must take what they need from the streams before returning.
