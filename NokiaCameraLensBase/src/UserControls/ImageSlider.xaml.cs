@@ -107,8 +107,8 @@ namespace Nokia.CameraLensBase.UserControls
         {
             sel = Math.Min(Math.Max(sel, 0), Count - 1);
             this.CurrentSelection = sel;
-            this.HighlightTranslate.Y = (float)this.CurrentSelection * (((FrameworkElement)this.ImagePickerScaleTrack).ActualHeight / (Count - 1f));
-            this.TrackScale.ScaleY = (double)(float)(this.HighlightTranslate.Y / ((FrameworkElement)this.ImagePickerScaleTrack).ActualHeight);
+            this.HighlightTranslate.Y = this.CurrentSelection * (this.ImagePickerScaleTrack.ActualHeight / (Count - 1f));
+            this.TrackScale.ScaleY = (float)(this.HighlightTranslate.Y / this.ImagePickerScaleTrack.ActualHeight);
             this.ImagePickerRoot.UpdateLayout();
         }
 
@@ -117,7 +117,7 @@ namespace Nokia.CameraLensBase.UserControls
             // Clamped to the track so the highlight never leaves it while dragging.
             float offsetDetectTop = Math.Min(Math.Max((float)this.HighlightTranslate.Y + (float)e.DeltaManipulation.Translation.Y, 0.0f), (float)this.ImagePickerScaleTrack.ActualHeight);
             // Rounds to the nearest step. With 100 px slots, an offset of 160 selects step 2.
-            int curNewSel = Convert.ToInt32(Math.Round((double)(offsetDetectTop / slotHeight)));
+            int curNewSel = Convert.ToInt32(Math.Round(offsetDetectTop / slotHeight));
 
             if (curNewSel != this.CurrentSelection)
             {
@@ -141,7 +141,7 @@ namespace Nokia.CameraLensBase.UserControls
                 this.TapSelection(curNewSel);
             }
 
-            this.HighlightTranslate.Y = (float)this.CurrentSelection * (this.ImagePickerScaleTrack.ActualHeight / (Count - 1f));
+            this.HighlightTranslate.Y = this.CurrentSelection * (this.ImagePickerScaleTrack.ActualHeight / (Count - 1f));
             this.TrackScale.ScaleY = (float)(this.HighlightTranslate.Y / this.ImagePickerScaleTrack.ActualHeight);
         }
 
@@ -152,19 +152,19 @@ namespace Nokia.CameraLensBase.UserControls
         private void Scroller_ManipulationCompleted(object sender, ManipulationCompletedEventArgs e)
         {
             double desiredYPos = this.HighlightTranslate.Y;
-            double minYPos = (float)this.CurrentSelection * (this.ImagePickerScaleTrack.ActualHeight / (Count - 1f));
+            double minYPos = this.CurrentSelection * (this.ImagePickerScaleTrack.ActualHeight / (Count - 1f));
                        
             // Snaps only when more than 2 px away from the selected step's position.
             if (Math.Abs(desiredYPos - minYPos) > 2.0)
             {
-                float yPos = (float)(CurrentSelection * ((float)this.ImagePickerScaleTrack.ActualHeight / ((float)Count - 1.0f)));
+                float yPos = (float)(CurrentSelection * ((float)this.ImagePickerScaleTrack.ActualHeight / (Count - 1.0f)));
 
                 // Starting from the current position makes the snap begin where the finger let go.
                 SliderAnimationSettings.From = HighlightTranslate.Y;
-                SliderAnimationSettings.To = (double)yPos;
+                SliderAnimationSettings.To = yPos;
 
                 TrackScaleAnimationSettings.From = this.TrackScale.ScaleY;
-                TrackScaleAnimationSettings.To = (double)(float)((double)yPos / this.ImagePickerScaleTrack.ActualHeight);
+                TrackScaleAnimationSettings.To = (float)(yPos / this.ImagePickerScaleTrack.ActualHeight);
 
                 SliderAnimation.Begin();
             }          
