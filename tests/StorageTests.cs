@@ -15,7 +15,8 @@ using Xunit;
 namespace CameraLens.Tests
 {
     /// <summary>
-    /// Storage jobs; each test starts as a fresh install with its own storage root.
+    /// Albums, saves, settings and isolated storage; each test starts as a fresh install with its
+    /// own storage root.
     /// </summary>
     [Collection("Storage")]
     public class StorageTests : IDisposable
