@@ -103,26 +103,26 @@ namespace Nokia.CameraLensBase.CustomControls.FakeGalleryModels
         public virtual Object GetPrevious(object relativeTo)
         {
 
-            int value = (int)relativeTo;
-            if (value <= 0)
+            int index = (int)relativeTo;
+            if (index <= 0)
             {
 
                 return null;
             }
-            value--;
+            index--;
             // Forces a collection on every third step to release earlier decoded bitmaps while
             // swiping.
-            if (value % 3 == 0)
+            if (index % 3 == 0)
             {
                 GC.Collect();
             }
-            if (items[value] is ImagePathItem)
+            if (items[index] is ImagePathItem)
             {
-                return GetImageByPath((items[value] as ImagePathItem).ImagePath);
+                return GetImageByPath((items[index] as ImagePathItem).ImagePath);
             }
             else
             {
-                return items[value];
+                return items[index];
             }
         }
 
@@ -131,24 +131,24 @@ namespace Nokia.CameraLensBase.CustomControls.FakeGalleryModels
         /// </summary>
         public virtual Object GetNext(object relativeTo)
         {
-            int value = (int)relativeTo;
+            int index = (int)relativeTo;
             // Returns null at the last item, so the viewer stops instead of wrapping.
-            if (value < 0 || value + 1 >= items.Count)
+            if (index < 0 || index + 1 >= items.Count)
             {
                 return null;
             }
-            value++;
-            if (value % 3 == 0)
+            index++;
+            if (index % 3 == 0)
             {
                 GC.Collect();
             }
-            if (items[value] is ImagePathItem)
+            if (items[index] is ImagePathItem)
             {
-                return GetImageByPath((items[value] as ImagePathItem).ImagePath);
+                return GetImageByPath((items[index] as ImagePathItem).ImagePath);
             }
             else
             {
-                return items[value];
+                return items[index];
             }
         }
     }
