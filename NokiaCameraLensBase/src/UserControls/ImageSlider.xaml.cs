@@ -157,7 +157,7 @@ namespace Nokia.CameraLensBase.UserControls
             // Snaps only when more than 2 px away from the selected step's position.
             if (Math.Abs(desiredYPos - minYPos) > 2.0)
             {
-                float yPos = (float)(CurrentSelection * ((float)this.ImagePickerScaleTrack.ActualHeight / (Count - 1.0f)));
+                float yPos = CurrentSelection * ((float)this.ImagePickerScaleTrack.ActualHeight / (Count - 1.0f));
 
                 // Starting from the current position makes the snap begin where the finger let go.
                 SliderAnimationSettings.From = HighlightTranslate.Y;
